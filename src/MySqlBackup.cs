@@ -74,7 +74,7 @@ public class MySqlBackup
             }
         }
 
-        string isTimeElapsed = Util.exeScalar("SELECT IF(DATE_FORMAT(NOW(),'%Y-%m-%d %h:%m:%s')>DATE_FORMAT(Updatedate,'%Y-%m-%d %h:%m:%s'),1,0) aa FROM global_appsetup WHERE OptionType='BackupApplication'; ");
+        string isTimeElapsed = Util.exeScalar("SELECT IF(DATE_FORMAT(NOW(),'%Y-%m-%d %H:%i:%s')>DATE_FORMAT(Updatedate,'%Y-%m-%d %H:%i:%s'),1,0) aa FROM global_appsetup WHERE OptionType='BackupApplication'; ");
         if (isTimeElapsed == "1")
            {
                dlLog.GeneralLog("Enter");
