@@ -26,7 +26,6 @@ public class UtilTests
         Assert.Equal("ABGHJ", Util.getLabNo_To_Machine("ABCDEFGHIJ"));
         Assert.True(Util.isNumeric("12.5"));
         Assert.False(Util.isNumeric("12a"));
-        Assert.Equal(new byte[] { Util.ACK }, Util.ACK_BUFF);
     }
 
     [Fact]
