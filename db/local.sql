@@ -1,5 +1,6 @@
--- Local database beside the analysers. Mac_dataSixToTwo writes each value as text, so the columns
--- that it fills are text; MacDate and mac_observation_bd.dtEntry are compared with dates.
+-- Local database beside the analysers. Mac_dataSixToTwo writes each value as a quoted literal, so the
+-- columns that it fills are text but for dtEntry; MacDate and mac_observation_bd.dtEntry are compared
+-- with dates.
 CREATE DATABASE IF NOT EXISTS machost_modern;
 USE machost_modern;
 
@@ -20,7 +21,7 @@ CREATE TABLE mac_data (
   reading3 VARCHAR(200) NOT NULL DEFAULT '',
   machineid3 VARCHAR(50) NOT NULL DEFAULT '',
   RerunReason3 VARCHAR(200) NOT NULL DEFAULT '',
-  dtEntry VARCHAR(30) NOT NULL DEFAULT '',
+  dtEntry DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
   PName VARCHAR(100) NOT NULL DEFAULT '',
   Age VARCHAR(20) NOT NULL DEFAULT '',
   DOB VARCHAR(30) NOT NULL DEFAULT '',

@@ -19,7 +19,7 @@ public class DBmanager
     }
     public static void setApp(string strKey, string strValue)
     {
-        ConfigurationManager.AppSettings.Set(strKey, strValue);
+        Util.setApp(strKey, strValue);
     }
     public static string getHash()
     {
@@ -104,7 +104,16 @@ public class DBmanager
         }
         MySqlTransaction myTrans = sqlConnection.BeginTransaction();
 
-        int Result = MySqlHelper.ExecuteNonQuery(myTrans, CommandType.Text, strQuery);
+        int Result;
+        try
+        {
+            Result = MySqlHelper.ExecuteNonQuery(myTrans, CommandType.Text, strQuery);
+        }
+        catch
+        {
+            sqlConnection.Dispose();
+            throw;
+        }
         if (Result > 0)
         {
             myTrans.Commit();

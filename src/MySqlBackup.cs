@@ -21,8 +21,6 @@ public class MySqlBackup
                 txtTempPath = Util.getApp("txtTempPath");
                 txtApplication = Util.getApp("txtApplication");
 
-                System.Timers.Timer timer = null;
-
                 timer = new System.Timers.Timer();
                 timer.Interval = Util.GetInt(72000);
                 timer.Elapsed += new ElapsedEventHandler(time_Elapsed);                
@@ -65,7 +63,7 @@ public class MySqlBackup
     private void time_Elapsed(object sender, ElapsedEventArgs e)
     {
         DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory + "/DataLog");
-        FileInfo[] files = dir.GetFiles("*.txt");
+        FileInfo[] files = dir.Exists ? dir.GetFiles("*.txt") : new FileInfo[0];
         foreach (FileInfo fi in files)
         {
             if (DateTime.UtcNow - fi.CreationTimeUtc > TimeSpan.FromDays(7))
@@ -140,6 +138,7 @@ public class MySqlBackup
     DataLog dlLog = new DataLog();
 
     BackgroundWorker bwWork = new BackgroundWorker();
+    System.Timers.Timer timer = new System.Timers.Timer();
     System.Timers.Timer timer1 = new System.Timers.Timer();
     string txtPath = "";
     string txtTempPath = "";
@@ -163,9 +162,12 @@ public class MySqlBackup
                 dlLog.GeneralLog(DateTime.Now.ToString() + " => Execute Start for :" + dr["Tables"].ToString());
                 bool isDownload = downloadFile(dr["Tables"].ToString());
                 bool isExtract = extractBackup(dr["Tables"].ToString());
-                string sqlstr = File.ReadAllText(txtTempPath + dr["Tables"].ToString() + ".sql");
+                if (isDownload && isExtract)
+                {
+                    string sqlstr = File.ReadAllText(txtTempPath + dr["Tables"].ToString() + ".sql");
 
-                ProcessQuery(sqlstr, dr["Tables"].ToString());
+                    ProcessQuery(sqlstr, dr["Tables"].ToString());
+                }
                 dlLog.GeneralLog(DateTime.Now.ToString() + " => Execute END for :" + dr["Tables"].ToString());
             }
             ProcessQuery("call sp_restore();", "");
@@ -189,6 +191,8 @@ public class MySqlBackup
 
         p = new Process();
         p = Process.Start(start);
+        var outputRead = p.StandardOutput.ReadToEndAsync();
+        var errorRead = p.StandardError.ReadToEndAsync();
         p.StandardInput.WriteLine(input);
         p.StandardInput.Close();
         p.WaitForExit();
@@ -196,8 +200,8 @@ public class MySqlBackup
         int exitCode = p.ExitCode;
         if (exitCode > 0)
         {
-            string output = p.StandardOutput.ReadToEnd();
-            string error = p.StandardError.ReadToEnd();
+            string output = outputRead.Result;
+            string error = errorRead.Result;
             dlLog.GeneralLog(DateTime.Now.ToString() + " => Error occured for : " + table + "  " + error);
         }
         p.Close();
@@ -224,6 +228,7 @@ public class MySqlBackup
     }
     public void stop_App()
     {
+        timer.Stop();
         timer1.Stop();
     }
     private bool downloadFile(string tbName)

@@ -64,9 +64,17 @@ using System.Data.Odbc;
         {
             return GetString(ConfigurationManager.AppSettings[str]);
         }
+        /// <summary>
+        /// Writes the setting into the service's .exe.config and reloads appSettings, as the
+        /// section that ConfigurationManager.AppSettings returns is read-only.
+        /// </summary>
         public static void setApp(string strKey, string strValue)
         {
-            ConfigurationManager.AppSettings.Set(strKey, strValue);
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove(strKey);
+            config.AppSettings.Settings.Add(strKey, strValue);
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         #endregion
@@ -120,7 +128,8 @@ using System.Data.Odbc;
 
         /// <summary>
         /// Commits only when at least one row changed; if nothing changed it rolls back and returns
-        /// false. If the command throws, the transaction and connection are not closed here.
+        /// false. If the command throws, the connection is closed, which rolls the transaction back,
+        /// and the exception reaches the caller.
         /// </summary>
         public static bool ExecuteDML(string strQuery)
         {
@@ -131,7 +140,16 @@ using System.Data.Odbc;
             }
             MySqlTransaction myTrans = myConnection.BeginTransaction();
 
-            int rowAffected = MySqlHelper.ExecuteNonQuery(myTrans, CommandType.Text, strQuery);
+            int rowAffected;
+            try
+            {
+                rowAffected = MySqlHelper.ExecuteNonQuery(myTrans, CommandType.Text, strQuery);
+            }
+            catch
+            {
+                myConnection.Dispose();
+                throw;
+            }
             if (rowAffected > 0)
             {
                 myTrans.Commit();
@@ -236,7 +254,7 @@ using System.Data.Odbc;
             cmd.Transaction = tnx;
             cmd.CommandType = CommandType.Text;
 
-            return cmd.ExecuteScalar().ToString();
+            return GetString(cmd.ExecuteScalar());
         }
 
         public static DataTable getDT(String qstr, MySqlConnection Conn)
@@ -307,8 +325,7 @@ using System.Data.Odbc;
 
         public static DateTime GetMinDateTime()
         {
-            // This string is parsed using the current culture.
-            return DateTime.Parse("01/jan/0001");
+            return DateTime.Parse("01/jan/0001", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string GetString(Object obj)

@@ -30,7 +30,7 @@ using System.Configuration;
         }
         public static void setApp(string strKey, string strValue)
         {
-            ConfigurationManager.AppSettings.Set(strKey, strValue);
+            Util.setApp(strKey, strValue);
         }
 
         #endregion
@@ -144,8 +144,7 @@ using System.Configuration;
         }
 
         /// <summary>
-        /// Logs the statement under the "sql" prefix before running it. A NULL scalar result makes
-        /// ToString throw.
+        /// Logs the statement under the "sql" prefix before running it. No row or a NULL gives "".
         /// </summary>
         public static string exeScalarTnx(MySqlTransaction tnx, string qstr)
         {
@@ -162,7 +161,7 @@ using System.Configuration;
             cmd.Transaction = tnx;
             cmd.CommandType = CommandType.Text;
 
-            return cmd.ExecuteScalar().ToString();
+            return Util.GetString(cmd.ExecuteScalar());
         }
 
         #endregion

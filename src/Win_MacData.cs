@@ -140,11 +140,11 @@ public class Win_MacData
     /// <summary>
     /// Every row value goes through here before it is spliced into a quoted SQL literal, so quotes
     /// and backslashes in readings or names do not end the literal early. Null and DBNull become an
-    /// empty string.
+    /// empty string, and a date MySQL's yyyy-MM-dd HH:mm:ss whatever the machine's culture.
     /// </summary>
     private static string SqlText(object value)
     {
-        return MySql.Data.MySqlClient.MySqlHelper.EscapeString(Convert.ToString(value));
+        return MySql.Data.MySqlClient.MySqlHelper.EscapeString(value is DateTime ? ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss") : Convert.ToString(value));
     }
 
     #endregion
@@ -228,6 +228,7 @@ public class Win_MacData
         }
         catch (Exception ex)
         {
+            Errorlog.GeneralLog(" Syncmac_data Error:" + ex.Message);
         }
 
         try

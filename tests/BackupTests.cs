@@ -8,7 +8,8 @@ using Xunit;
 /// </summary>
 public class BackupTests
 {
-    static string logFile = AppDomain.CurrentDomain.BaseDirectory + "/DataLog/" + DateTime.Now.ToString("yyyyMMdd") + "_.txt";
+    static string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+    static string logFile = baseDir + "/DataLog/" + DateTime.Now.ToString("yyyyMMdd") + "_.txt";
 
     static string[] insertCentralRows()
     {
@@ -36,10 +37,10 @@ public class BackupTests
         string[] labNos = insertCentralRows();
 
         new MySqlBackup().load();
-        File.WriteAllText(AppDomain.CurrentDomain.BaseDirectory + "/backup.txt", "");
+        File.WriteAllText(baseDir + "/backup.txt", "");
 
         assertRestored(labNos, 60);
-        Assert.False(File.Exists(AppDomain.CurrentDomain.BaseDirectory + "/backup.txt"));
+        Assert.False(File.Exists(baseDir + "/backup.txt"));
     }
 
     [Fact]
@@ -55,5 +56,46 @@ public class BackupTests
 
         assertRestored(labNos, 150);
         Assert.Equal(1L, TestDb.Central("SELECT COUNT(*) FROM global_appsetup WHERE OptionType='BackupApplication' AND Updatedate>DATE_ADD(NOW(),INTERVAL 23 HOUR)"));
+    }
+
+    [Fact]
+    public void BackupDueRunsWithLogsOffAndNoDataLogFolder()
+    {
+        string[] labNos = insertCentralRows();
+        TestDb.Central("UPDATE global_appsetup SET Updatedate=CURRENT_DATE() WHERE OptionType='BackupApplication'");
+        if (Directory.Exists(baseDir + "/DataLog"))
+            Directory.Delete(baseDir + "/DataLog", true);
+        string config = Path.GetTempFileName();
+        File.WriteAllText(config, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Replace("\"CreateLog\" value=\"1\"", "\"CreateLog\" value=\"0\""));
+        AppDomain noLog = AppDomain.CreateDomain("noLog", null, new AppDomainSetup { ApplicationBase = baseDir, ConfigurationFile = config });
+        noLog.DoCallBack(() => new MySqlBackup().load());
+
+        Assert.True(TestDb.WaitFor(() => Convert.ToInt64(TestDb.Local("SELECT COUNT(*) FROM mac_data WHERE LabNo IN (@p0,@p1)", labNos[0], labNos[1])) == 2, 150));
+        Assert.Equal(1L, TestDb.Central("SELECT COUNT(*) FROM global_appsetup WHERE OptionType='BackupApplication' AND Updatedate>DATE_ADD(NOW(),INTERVAL 23 HOUR)"));
+        AppDomain.Unload(noLog);
+    }
+
+    [Fact]
+    public void TableThatFailsToDownloadIsNotRestoredFromAnOldFile()
+    {
+        string labNo = TestDb.NewLabNo(), stale = Util.getApp("txtTempPath") + "no_such_table.sql";
+        Directory.CreateDirectory(Util.getApp("txtTempPath"));
+        File.WriteAllText(stale, "INSERT INTO mac_data(LabNo) VALUES ('" + labNo + "');");
+        TestDb.Central("INSERT INTO table_master VALUES ('no_such_table', 1)");
+        File.Delete(logFile);
+        try
+        {
+            new MySqlBackup().load();
+            File.WriteAllText(baseDir + "/backup.txt", "");
+
+            Assert.True(TestDb.WaitFor(() => File.Exists(logFile) && File.ReadAllText(logFile).Contains("Auto backup completed"), 60));
+            Assert.Contains("Download failed no_such_table", File.ReadAllText(logFile));
+            Assert.Equal(0L, TestDb.Local("SELECT COUNT(*) FROM mac_data WHERE LabNo=@p0", labNo));
+        }
+        finally
+        {
+            TestDb.Central("DELETE FROM table_master WHERE TABLE_NAME='no_such_table'");
+            File.Delete(stale);
+        }
     }
 }

@@ -28,6 +28,7 @@ public class SyncTests : IDisposable
 
         Assert.True(TestDb.WaitFor(() => Convert.ToInt32(TestDb.Central("SELECT isSync FROM mac_data WHERE LabNo=@p0 AND LabObservation_ID='101'", labNo)) == 1, 30));
         Assert.Equal("6", TestDb.Local("SELECT LIS FROM mac_data WHERE LabNo=@p0 AND LabObservation_ID='101'", labNo));
+        Assert.Equal(TestDb.Central("SELECT dtEntry FROM mac_data WHERE LabNo=@p0 AND LabObservation_ID='101'", labNo), TestDb.Local("SELECT dtEntry FROM mac_data WHERE LabNo=@p0", labNo));
         Assert.Equal("O'Brien \\ Jr", TestDb.Local("SELECT PName FROM mac_data WHERE LabNo=@p0", labNo));
         Assert.Equal(1L, TestDb.Local("SELECT COUNT(*) FROM mac_data WHERE LabNo=@p0", labNo));
         Assert.Equal(0L, TestDb.Central("SELECT COUNT(*) FROM mac_data WHERE LabNo=@p0 AND isSync=1 AND LabObservation_ID<>'101'", labNo));

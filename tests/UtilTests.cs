@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 public class UtilTests
@@ -61,5 +63,22 @@ public class UtilTests
         Assert.Equal("L", Util_local.exeScalar("SELECT Reading FROM mac_data WHERE LabNo='HELPER'"));
         Assert.Equal("L", Util_local.getDT("SELECT Reading FROM mac_data WHERE LabNo='HELPER'").Rows[0][0]);
         Assert.Equal("1", DBmanager.exeScalar("SELECT COUNT(*) FROM mac_data WHERE LabNo='HELPER'"));
+        using (MySqlConnection conn = Util.GetMySqlCon())
+        {
+            conn.Open();
+            Assert.Equal("", Util.exeScalarTnx(conn.BeginTransaction(), "SELECT Reading FROM mac_data WHERE LabNo='NO-SUCH-LAB'"));
+        }
+    }
+
+    [Fact]
+    public void SetAppStoresTheSettingInTheConfigFile()
+    {
+        string config = Path.GetTempFileName();
+        File.WriteAllText(config, "<configuration><appSettings><add key=\"dtFrom\" value=\"\" /></appSettings></configuration>");
+        AppDomain domain = AppDomain.CreateDomain("setApp", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+        domain.DoCallBack(() => { Util.setApp("dtFrom", "2026-01-02"); AppDomain.CurrentDomain.SetData("dtFrom", Util.getApp("dtFrom")); });
+        Assert.Equal("2026-01-02", domain.GetData("dtFrom"));
+        AppDomain.Unload(domain);
+        Assert.Contains("value=\"2026-01-02\"", File.ReadAllText(config));
     }
 }
