@@ -21,14 +21,12 @@ public class MySqlBackup
                 txtTempPath = Util.getApp("txtTempPath");
                 txtApplication = Util.getApp("txtApplication");
 
-                timer = new System.Timers.Timer();
-                timer.Interval = Util.GetInt(72000);
+                timer.Interval = 72000;
                 timer.Elapsed += new ElapsedEventHandler(time_Elapsed);                
                 timer.Enabled = true;
                 timer.Start();
 
-                timer1 = new System.Timers.Timer();
-                timer1.Interval = Util.GetInt(500);
+                timer1.Interval = 500;
                 timer1.Elapsed += new ElapsedEventHandler(time2_Elapsed);
                 timer1.Enabled = true;
                 timer1.Start();
@@ -177,7 +175,6 @@ public class MySqlBackup
     }
     void ProcessQuery(string input, string table)
     {
-        Process p = new Process();
         ProcessStartInfo start = new ProcessStartInfo();
         start.FileName = txtPath + "mysql.exe";
         start.RedirectStandardInput = true;
@@ -186,23 +183,18 @@ public class MySqlBackup
         start.UseShellExecute = false;
 
         start.Arguments = string.Format(" -h {0} -P {1} -u {2} -p{3} {4}", Util.getApp("local_server"), Util.getApp("local_portno"), Util.getApp("local_userid"), Util.getApp("local_password"), Util.getApp("local_database"));
-        start.UseShellExecute = false;
         start.CreateNoWindow = true;
 
-        p = new Process();
-        p = Process.Start(start);
-        var outputRead = p.StandardOutput.ReadToEndAsync();
+        Process p = Process.Start(start);
+        p.StandardOutput.ReadToEndAsync();
         var errorRead = p.StandardError.ReadToEndAsync();
         p.StandardInput.WriteLine(input);
         p.StandardInput.Close();
         p.WaitForExit();
 
-        int exitCode = p.ExitCode;
-        if (exitCode > 0)
+        if (p.ExitCode > 0)
         {
-            string output = outputRead.Result;
-            string error = errorRead.Result;
-            dlLog.GeneralLog(DateTime.Now.ToString() + " => Error occured for : " + table + "  " + error);
+            dlLog.GeneralLog(DateTime.Now.ToString() + " => Error occured for : " + table + "  " + errorRead.Result);
         }
         p.Close();
         p.Dispose();
@@ -215,7 +207,7 @@ public class MySqlBackup
         try
         {
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            returnResult = response.StatusCode.ToString() == "OK" ? true : false;
+            returnResult = response.StatusCode == HttpStatusCode.OK;
         }
         catch (Exception ex)
         {
