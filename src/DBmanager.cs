@@ -10,8 +10,7 @@ public class DBmanager
 {
     public static string getConString()
     {
-        string conS = getApp("ConnectionString_local");
-        return conS;
+        return getApp("ConnectionString_local");
     }
     public static string getApp(string str)
     {
@@ -23,14 +22,11 @@ public class DBmanager
     }
     public static string getHash()
     {
-        string Unique = Util.GetString(Guid.NewGuid()).Replace("-", "");
-        return Unique;
+        return Util.GetString(Guid.NewGuid()).Replace("-", "");
     }
     public static MySqlConnection GetMySqlCon()
     {
-        MySqlConnection sqlcon = new MySqlConnection(getConString());
-
-        return sqlcon;
+        return new MySqlConnection(getConString());
     }
     public static string exeScalar(string qstr)
     {
@@ -63,8 +59,7 @@ public class DBmanager
         MySqlConnection sqlConnection = Util.GetMySqlCon();
         if (sqlConnection.State == System.Data.ConnectionState.Closed)
             sqlConnection.Open();
-        DataTable dataTable = new DataTable();
-        dataTable = MySqlHelper.ExecuteDataset(sqlConnection, CommandType.Text, strQuery).Tables[0];
+        DataTable dataTable = MySqlHelper.ExecuteDataset(sqlConnection, CommandType.Text, strQuery).Tables[0];
 
         if (sqlConnection.State == System.Data.ConnectionState.Open)
             sqlConnection.Close();

@@ -83,8 +83,7 @@ using System.Data.Odbc;
 
         public static string getHash()
         {
-            string CRNO = GetString(Guid.NewGuid()).Replace("-", "");
-            return CRNO;
+            return GetString(Guid.NewGuid()).Replace("-", "");
         }
 
         #endregion
@@ -93,8 +92,7 @@ using System.Data.Odbc;
 
         public static MySqlConnection GetMySqlCon()
         {
-            MySqlConnection conn = new MySqlConnection(getConString());
-            return conn;
+            return new MySqlConnection(getConString());
         }
 
 
@@ -369,7 +367,7 @@ using System.Data.Odbc;
             for (int i = 0; i <= hexString.Length - 2; i += 2)
             {
 
-                strBuilder.Append(Convert.ToString(Convert.ToChar(int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber))));
+                strBuilder.Append((char)int.Parse(hexString.Substring(i, 2), System.Globalization.NumberStyles.HexNumber));
             }
 
             return strBuilder.ToString();
@@ -382,11 +380,9 @@ using System.Data.Odbc;
         public static String ConvertToHex(string asciiString)
         {
             String hex = "";
-            char chh; int ii;
             foreach (char c in asciiString)
             {
-                chh = c; ii = chh;
-                hex += String.Format("{0:x2}", Convert.ToUInt32(ii.ToString()));
+                hex += String.Format("{0:x2}", (int)c);
             }
             return hex.ToUpper();
         }

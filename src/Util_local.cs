@@ -18,7 +18,7 @@ using System.Configuration;
 
         public static string getConString()
         {
-            return (getApp("ConnectionString_local"));
+            return getApp("ConnectionString_local");
         }
         /// <summary>
         /// Unlike Util.getApp this returns null when the key is missing, and a null connection
@@ -39,8 +39,7 @@ using System.Configuration;
 
         public static string getHash()
         {
-            string CRNO = Util.GetString(Guid.NewGuid()).Replace("-", "");
-            return CRNO;
+            return Util.GetString(Guid.NewGuid()).Replace("-", "");
         }
 
         #endregion
@@ -48,8 +47,7 @@ using System.Configuration;
         #region "MySql"
         public static MySqlConnection GetMySqlCon()
         {
-            MySqlConnection conn = new MySqlConnection(getConString());
-            return conn;
+            return new MySqlConnection(getConString());
         }
 
 
