@@ -22,17 +22,17 @@ public class DataLog
                 if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/DataLog"))
                     Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/DataLog");
 
-                string curreFile = AppDomain.CurrentDomain.BaseDirectory + "/DataLog/" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + _strPrefix + ".txt";
-                if (File.Exists(curreFile))
+                string currentFile = AppDomain.CurrentDomain.BaseDirectory + "/DataLog/" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + _strPrefix + ".txt";
+                if (File.Exists(currentFile))
                 {
-                    StreamWriter wr1 = File.AppendText(curreFile);
+                    StreamWriter wr1 = File.AppendText(currentFile);
                     wr1.WriteLine(exp);
                     wr1.Close();
                     wr1.Dispose();
                 }
                 else
                 {
-                    FileStream fs = File.Create(curreFile);
+                    FileStream fs = File.Create(currentFile);
                     StreamWriter wr1 = new StreamWriter(fs);
                     wr1.WriteLine(exp);
                     wr1.Close();
@@ -46,14 +46,14 @@ public class DataLog
     }
     public void Write_ResultLog(DataTable dt)
     {
-        string curreFile;
+        string currentFile;
         try
         {
             if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/Result"))
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/Result");
-            curreFile = AppDomain.CurrentDomain.BaseDirectory + "/Result/" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + _strPrefix + ".txt";
-            if (File.Exists(curreFile))
-                File.Delete(curreFile);
+            currentFile = AppDomain.CurrentDomain.BaseDirectory + "/Result/" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + _strPrefix + ".txt";
+            if (File.Exists(currentFile))
+                File.Delete(currentFile);
             if (dt.Rows.Count == 0)
             {
                 return;
@@ -70,16 +70,16 @@ public class DataLog
                         else
                             Line = Line + "," + dc.ColumnName + ":" + dr[dc].ToString();
                     }
-                    if (File.Exists(curreFile))
+                    if (File.Exists(currentFile))
                     {
-                        StreamWriter wr1 = File.AppendText(curreFile);
+                        StreamWriter wr1 = File.AppendText(currentFile);
                         wr1.WriteLine(Line);
                         wr1.Close();
                         wr1.Dispose();
                     }
                     else
                     {
-                        FileStream fs = File.Create(curreFile);
+                        FileStream fs = File.Create(currentFile);
                         StreamWriter wr1 = new StreamWriter(fs);
                         wr1.WriteLine(Line);
                         wr1.Close();
@@ -102,10 +102,10 @@ public class DataLog
         {
             if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/Result"))
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/Result");
-            string curreFile = AppDomain.CurrentDomain.BaseDirectory + "/Result/" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + _strPrefix + ".txt";
-            if (File.Exists(curreFile))
+            string currentFile = AppDomain.CurrentDomain.BaseDirectory + "/Result/" + System.DateTime.Now.ToString("yyyyMMdd") + "_" + _strPrefix + ".txt";
+            if (File.Exists(currentFile))
             {
-                string[] lines = System.IO.File.ReadAllLines(curreFile);
+                string[] lines = System.IO.File.ReadAllLines(currentFile);
                 for (int i = 0; i < lines.Length; i++)
                 {
                     if (lines[i].Trim() != "")
@@ -132,7 +132,7 @@ public class DataLog
         {
             if (!Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "/Result"))
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/Result");
-            string curreFile = AppDomain.CurrentDomain.BaseDirectory + "/Result/" + System.DateTime.Now.ToString("yyyyMMdd") + "_Synced" + _strPrefix + ".txt";
+            string currentFile = AppDomain.CurrentDomain.BaseDirectory + "/Result/" + System.DateTime.Now.ToString("yyyyMMdd") + "_Synced" + _strPrefix + ".txt";
 
             string Line = "";
             foreach (DataColumn dc in dr.Table.Columns)
@@ -142,16 +142,16 @@ public class DataLog
                 else
                     Line = Line + "," + dc.ColumnName + ":" + dr[dc].ToString();
             }
-            if (File.Exists(curreFile))
+            if (File.Exists(currentFile))
             {
-                StreamWriter wr1 = File.AppendText(curreFile);
+                StreamWriter wr1 = File.AppendText(currentFile);
                 wr1.WriteLine(Line);
                 wr1.Close();
                 wr1.Dispose();
             }
             else
             {
-                FileStream fs = File.Create(curreFile);
+                FileStream fs = File.Create(currentFile);
                 StreamWriter wr1 = new StreamWriter(fs);
                 wr1.WriteLine(Line);
                 wr1.Close();
@@ -170,10 +170,10 @@ public class DataLog
             {
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "/Result");
             }
-            string curreFile = AppDomain.CurrentDomain.BaseDirectory + Util.getApp("MachineParam");
-            if (File.Exists(curreFile))
+            string currentFile = AppDomain.CurrentDomain.BaseDirectory + Util.getApp("MachineParam");
+            if (File.Exists(currentFile))
             {
-                string[] lines = System.IO.File.ReadAllLines(curreFile);
+                string[] lines = System.IO.File.ReadAllLines(currentFile);
                 for (int i = 0; i < lines.Length; i++)
                 {
                     if (lines[i].Trim() != "")
