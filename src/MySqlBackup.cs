@@ -186,6 +186,7 @@ public class MySqlBackup
         start.CreateNoWindow = true;
 
         Process p = Process.Start(start);
+        // stdout is read only to keep its pipe drained, so the client can't block on it
         p.StandardOutput.ReadToEndAsync();
         var errorRead = p.StandardError.ReadToEndAsync();
         p.StandardInput.WriteLine(input);
